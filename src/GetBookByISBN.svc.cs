@@ -7,17 +7,19 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Collections.Generic;
+    using System.ServiceModel;
     using System.ServiceModel.Activation;
 
     /// <summary>
     /// The service must be hosted with aspNetCompatibilityEnabled set to true, or activation fails.
     /// </summary>
     [AspNetCompatibilityRequirements(RequirementsMode = AspNetCompatibilityRequirementsMode.Required)]
+    [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerCall)]
     public class GetBookByISBN : IGetBookByISBN
     {
         /// <summary>
-        /// This is an instance field. Under the default per-session instancing, repeated calls on
-        /// one session keep appending, so a second call returns both books.
+        /// This is an instance field. The service is created per call, so each call returns only
+        /// its own book.
         /// </summary>
         List<Bookdetails> bd = new List<Bookdetails>();
 
@@ -33,6 +35,7 @@ using System.Collections.Generic;
                 new BaseClientService.Initializer()
                 {
                     ApplicationName = "ISBNBookSearch",
+                    BaseUri = System.Configuration.ConfigurationManager.AppSettings["BooksApiBaseUri"],
                     ApiKey = API_KEY
                 });
         }
