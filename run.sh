@@ -7,7 +7,7 @@ cd "$(dirname "$0")"
 R=$PWD/.run
 stop() {
   [ -f $R/nginx.pid ] && nginx -p $R -c $R/nginx.conf -s stop || true
-  for p in $R/*.pid; do [ -f $p ] && kill $(cat $p) 2>/dev/null; rm -f $p; done
+  for p in $R/*.pid; do [ -f $p ] && kill $(cat $p) 2>/dev/null || true; rm -f $p; done
 }
 if [ "$1" = stop ]; then stop; exit; fi
 stop; mkdir -p $R
