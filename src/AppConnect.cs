@@ -42,11 +42,11 @@ namespace serviceGetBookISBN
         SqlParameter _sqlParameter;
 
         /// <summary>
-        /// This field is static, so the last constructed instance's sender name is the one every
-        /// instance uses when it recreates its connection after Dispose.
+        /// Each instance keeps its own sender name, which it uses when it recreates its connection
+        /// after Dispose.
         /// </summary>
-        private static string _Senderid;
-        public static string Senderid
+        private string _Senderid;
+        public string Senderid
         {
             get
             {

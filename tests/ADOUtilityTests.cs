@@ -81,8 +81,9 @@ public class ADOUtilityTests : IDisposable
     [Fact]
     public void ConnectsByName()
     {
+        Assert.Throws<NullReferenceException>(() => new ADOUtility("NoSuchConnection"));
+        // Another instance's name isn't the one db reconnects by.
         db.Dispose();
         Assert.True(Add("Clean Code", 2) > 0);
-        Assert.Throws<NullReferenceException>(() => new ADOUtility("NoSuchConnection"));
     }
 }
