@@ -39,7 +39,6 @@ namespace serviceGetBookISBN
         SqlCommand _command;
         SqlDataAdapter _adapter;
         SqlDataReader _reader;
-        SqlParameter _sqlParameter;
 
         /// <summary>
         /// Each instance keeps its own sender name, which it uses when it recreates its connection
@@ -112,7 +111,6 @@ namespace serviceGetBookISBN
             // create datatable
             DataTable _dTable = new DataTable();
             _adapter = new SqlDataAdapter();
-            SqlParameter sqlParm = new SqlParameter();
 
             _command.CommandType = CommandType.StoredProcedure;
             _command.CommandText = _procedureName;
@@ -124,8 +122,7 @@ namespace serviceGetBookISBN
             // without arguments.
             foreach (SqlParameter param in _Parameters)
             {
-                sqlParm = param;
-                _command.Parameters.Add(sqlParm);
+                _command.Parameters.Add(param);
             }
             // Fill opens and closes the connection itself only when it was closed. Here it is
             // already open, so CloseConnection below does the closing.
@@ -145,7 +142,6 @@ namespace serviceGetBookISBN
             // create datatable
             DataTable _dTable = new DataTable();
             _adapter = new SqlDataAdapter();
-            SqlParameter sqlParm = new SqlParameter();
 
             _command.CommandType = CommandType.Text;
             _command.CommandText = _procedureName;
@@ -165,14 +161,12 @@ namespace serviceGetBookISBN
             OpenConnection();
 
             // create datatable & parameters
-            SqlParameter sqlParm = new SqlParameter();
             _command.CommandType = CommandType.StoredProcedure;
             _command.CommandText = _procedureName;
             if (_command.Parameters.Count > 0) _command.Parameters.Clear();
             foreach (SqlParameter param in _Parameters)
             {
-                sqlParm = param;
-                _command.Parameters.Add(sqlParm);
+                _command.Parameters.Add(param);
             }
 
             // The caller owns the reader. Closing it closes the connection through
@@ -187,7 +181,6 @@ namespace serviceGetBookISBN
 			OpenConnection();
 
 			// create datatable & parameters
-			SqlParameter sqlParm = new SqlParameter();
 			_command.CommandType = CommandType.Text;
 			_command.CommandText = _Query;
 			if (_command.Parameters.Count > 0) _command.Parameters.Clear();
@@ -204,14 +197,12 @@ namespace serviceGetBookISBN
             OpenConnection();
 
             // create datatable & parameters
-            SqlParameter sqlParm = new SqlParameter();
             _command.CommandType = CommandType.StoredProcedure;
             _command.CommandText = _procedureName;
             if (_command.Parameters.Count > 0) _command.Parameters.Clear();
             foreach (SqlParameter param in _Parameters)
             {
-                sqlParm = param;
-                _command.Parameters.Add(sqlParm);
+                _command.Parameters.Add(param);
             }
             int _count = _command.ExecuteNonQuery();
             // close connection
@@ -225,14 +216,12 @@ namespace serviceGetBookISBN
             OpenConnection();
 
             // create datatable & parameters
-            SqlParameter sqlParm = new SqlParameter();
             _command.CommandType = CommandType.StoredProcedure;
             _command.CommandText = _procedureName;
             if (_command.Parameters.Count > 0) _command.Parameters.Clear();
             foreach (SqlParameter param in _Parameters)
             {
-                sqlParm = param;
-                _command.Parameters.Add(sqlParm);
+                _command.Parameters.Add(param);
             }
 
             // ExecuteScalar returns null for an empty result set and DBNull for a NULL value.
@@ -259,15 +248,13 @@ namespace serviceGetBookISBN
             OpenConnection();
 
             // create datatable & parameters
-            SqlParameter sqlParm = new SqlParameter();
             SqlParameter Parm = new SqlParameter();
             _command.CommandType = CommandType.StoredProcedure;
             _command.CommandText = _procedureName;
             if (_command.Parameters.Count > 0) _command.Parameters.Clear();
             foreach (SqlParameter param in _Parameters)
             {
-                sqlParm = param;
-                _command.Parameters.Add(sqlParm);
+                _command.Parameters.Add(param);
             }
             //For Through Add outputparameter In Storedprocedure
 
@@ -320,8 +307,7 @@ namespace serviceGetBookISBN
             if (_command.Parameters.Count > 0) _command.Parameters.Clear();
             foreach (SqlParameter param in _Parameters)
             {
-                _sqlParameter = param;
-                _command.Parameters.Add(_sqlParameter);
+                _command.Parameters.Add(param);
             }
 
             int _count = _command.ExecuteNonQuery();
