@@ -130,11 +130,7 @@ namespace serviceGetBookISBN
             CloseConnection();
             return _dTable;
         }
-        /// <summary>
-        /// Despite the parameter name, this overload runs _procedureName as plain SQL text, not as
-        /// a stored procedure.
-        /// </summary>
-        public DataTable GetDataTable(string _procedureName)
+        public DataTable GetDataTable(string _Query)
         {
             // open connection
             OpenConnection();
@@ -144,7 +140,7 @@ namespace serviceGetBookISBN
             _adapter = new SqlDataAdapter();
 
             _command.CommandType = CommandType.Text;
-            _command.CommandText = _procedureName;
+            _command.CommandText = _Query;
             if (_command.Parameters.Count > 0) _command.Parameters.Clear();
             _adapter.SelectCommand = _command;
 
