@@ -21,7 +21,7 @@ using System.Collections.Generic;
         /// This is an instance field. The service is created per call, so each call returns only
         /// its own book.
         /// </summary>
-        List<Bookdetails> bd = new List<Bookdetails>();
+        List<Bookdetails> books = new List<Bookdetails>();
 
          private static string API_KEY="YOUR_API_KEY";
         public static BooksService service;
@@ -53,8 +53,8 @@ using System.Collections.Generic;
             try { categoryName = firstVolume.Result.VolumeInfo.Categories[0].ToString(); } catch { categoryName = ""; }
             try { publisherName = firstVolume.Result.VolumeInfo.Publisher.ToString(); } catch { publisherName = ""; }
 
-            bd.Add(new Bookdetails(Isbnno, firstVolume.Result.VolumeInfo.Title.ToString(), firstVolume.Result.VolumeInfo.Authors[0].ToString(), categoryName, publisherName, firstVolume.Result.VolumeInfo.PublishedDate.ToString()));
-            return bd.ToList();
+            books.Add(new Bookdetails(Isbnno, firstVolume.Result.VolumeInfo.Title.ToString(), firstVolume.Result.VolumeInfo.Authors[0].ToString(), categoryName, publisherName, firstVolume.Result.VolumeInfo.PublishedDate.ToString()));
+            return books.ToList();
         }
         /// <summary>
         /// Retrieves the details of the first Google Book volume found on searching with the given parameters
