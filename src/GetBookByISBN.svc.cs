@@ -70,9 +70,7 @@ using System.Collections.Generic;
 
             var result = await request.ExecuteAsync();
             // Returns null when the search finds nothing.
-            var firstMatch = result != null && result.Items != null ? result.Items.FirstOrDefault() : null;
-
-            return firstMatch;
+            return result != null && result.Items != null ? result.Items.FirstOrDefault() : null;
         }
     }
 
